@@ -13,7 +13,7 @@ namespace Perfect.UpdateOnl
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run();
+            Application.Run(new xfmUpdateOnline());
         }
     }
 }
