@@ -11,6 +11,25 @@ namespace Perfect.Service
     {
         public CryptoHelpException(string msg) : base(msg) { }
     }
+
+    public class CryptoHelper
+    {
+        public static void EncryptFile(string inFile, string outFile, string password, CryptoProgressCallBack callback)
+        {
+            int size = (int)new FileInfo(inFile).Length;
+            callback(0, size, 0);
+            Perfect.UpdateOnline.Process.EncDec.Encrypt(inFile, outFile, password);
+            callback(0, size, size);
+        }
+
+        public static void DecryptFile(string inFile, string outFile, string password, CryptoProgressCallBack callback)
+        {
+            int size = (int)new FileInfo(inFile).Length;
+            callback(0, size, 0);
+            Perfect.UpdateOnline.Process.EncDec.Decrypt(inFile, outFile, password);
+            callback(0, size, size);
+        }
+    }
 }
 
 namespace Perfect.UpdateOnline.Process
