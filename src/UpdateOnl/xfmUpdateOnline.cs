@@ -266,6 +266,7 @@ namespace Perfect.UpdateOnl
             this.Name = "xfmUpdateOnline";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Cập Nhật Trực Tuyến";
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.xfmUpdateOnline_FormClosing);
             ((System.ComponentModel.ISupportInitialize)(this.wcUpdate)).EndInit();
             this.wcUpdate.ResumeLayout(false);
             this.welcomePage.ResumeLayout(false);
