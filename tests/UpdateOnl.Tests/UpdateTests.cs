@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Perfect.UpdateOnl;
+using Perfect.UpdateOnline.Process;
+using Xunit;
+
+namespace UpdateOnl.Tests
+{
+    public class UpdateTests : IClassFixture<UpdateServerFixture>
+    {
+        private const string NotFound = "Không tìm thấy bản cập nhật nào cho phiên bản này.";
+        private readonly UpdateServerFixture server;
+
+        public UpdateTests(UpdateServerFixture server)
+        {
+            this.server = server;
+            server.Install();
+        }
+
+        private static Control Find(Control form, string name)
+        {
+            return form.Controls.Find(name, true).Single();
+        }
+
+        private static Button Button(Control parent, string text)
+        {
+            return parent.Controls.OfType<Control>()
+                .Select(c => c is Button && c.Text == text ? (Button)c : Button(c, text))
+                .FirstOrDefault(b => b != null);
+        }
+
+        private static UpdateFile Entry()
+        {
+            return new UpdateFile { Id = "0", NewVersion = "1.0.1.0", UpdateLink = "http://update.example/files", ZipName = "Update_1.0.1.0" };
+        }
+
+        [Fact]
+        public void Start_OpensWelcomePageWithInstalledVersion()
+        {
+            server.ServeUpdateXml("0.9.0.0");
+            using (var form = new xfmUpdateOnline())
+            {
+                form.Show();
+                Assert.Equal("Cập Nhật Trực Tuyến", form.Text);
+                Assert.Equal("1.0.0.0", Find(form, "lbVersion").Text);
+                Assert.True(Find(form, "welcomePage").Visible);
+                Assert.False(Find(form, "completePage").Visible);
+                UpdateServerFixture.WaitFor(() => Find(form, "lbStatus").Text == NotFound);
+                Assert.False(Button(form, "&Đồng ý >").Enabled);
+            }
+        }
+
+        [Fact]
+        public void FindUpdate_HandsOnTheEntryOfTheInstalledVersion()
+        {
+            server.ServeUpdateXml("0.9.0.0", "1.0.0.0", "1.1.0.0");
+            var statuses = new List<string>();
+            object found = null;
+            bool enabled = false;
+            var init = new ProcessInitUpdate();
+            init.StatusString += s => { lock (statuses) statuses.Add(s); };
+            init.SendObject += o => found = o;
+            init.StatusButton += e => enabled = e;
+            init.Start();
+            UpdateServerFixture.WaitFor(() => enabled);
+            Assert.Equal("1", ((UpdateFile)found).Id);
+            Assert.Equal("Update_1.0.1.0", ((UpdateFile)found).ZipName);
+            lock (statuses) Assert.Equal("Bản cập nhật cho phiên bản này là 1.0.1.0", statuses.Last());
+        }
+
+        [Fact]
+        public void Download_UnpacksTheZipBesideTheProgramAndRecordsTheVersion()
+        {
+            server.ServeZip();
+            var states = new List<DownloaderState>();
+            var lines = new List<string>();
+            var download = new ProcessDownLoad();
+            string copy = Path.GetTempFileName();
+            download.MyDownloadFile(new Uri("http://update.example/files/Update_1.0.1.0.zip"), copy);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(server.Folder, "files", "Update_1.0.1.0.zip")), File.ReadAllBytes(copy));
+            File.Delete(copy);
+            download.DownLoadStatus += s => { lock (states) states.Add(s); };
+            download.ExtractFile += l => { lock (lines) lines.Add(l); };
+            download.Start(Entry());
+            UpdateServerFixture.WaitFor(() => { lock (states) return states.Contains(DownloaderState.EndExtract); });
+            Assert.Equal("1.0.1.0", File.ReadAllText(Path.Combine(server.Extracted, "readme.txt")));
+            Assert.Equal("app", File.ReadAllText(Path.Combine(server.Extracted, "bin", "app.txt")));
+            Assert.Equal(2, lines.Count);
+            Assert.Equal("1.0.1.0", UpdateInfo.ReadVersion());
+            Assert.False(File.Exists(Path.Combine(server.UpdateFolder, "Update_1.0.1.0.zip")));
+        }
+
+        [Fact]
+        public void Download_OfAZipThatIsNotServed_EndsWithError()
+        {
+            File.Delete(Path.Combine(server.Folder, "files", "Update_1.0.1.0.zip"));
+            var states = new List<DownloaderState>();
+            var download = new ProcessDownLoad();
+            download.DownLoadStatus += s => { lock (states) states.Add(s); };
+            download.Start(Entry());
+            UpdateServerFixture.WaitFor(() => { lock (states) return states.Contains(DownloaderState.EndedWithError); });
+            Assert.Equal("1.0.0.0", UpdateInfo.ReadVersion());
+        }
+
+        [Fact]
+        public void Finish_AfterTheInstall_ClosesTheWindow()
+        {
+            server.ServeUpdateXml("1.0.0.0");
+            server.ServeZip();
+            var form = new xfmUpdateOnline();
+            form.Show();
+            Button next = Button(form, "&Đồng ý >");
+            UpdateServerFixture.WaitFor(() => next.Enabled);
+            next.PerformClick();
+            Assert.True(Find(form, "completePage").Visible);
+            UpdateServerFixture.WaitFor(() => Find(form, "lbFinalStatus").Text != "");
+            Button(form, "&Hoàn Tất").PerformClick();
+            Assert.True(form.IsDisposed);
+        }
+
+        [Fact]
+        public void Close_DuringTheDownload_StopsItsThread()
+        {
+            server.ServeUpdateXml("1.0.0.0");
+            server.ServeZip();
+            var form = new xfmUpdateOnline();
+            form.Show();
+            Button next = Button(form, "&Đồng ý >");
+            UpdateServerFixture.WaitFor(() => next.Enabled);
+            next.PerformClick();
+            var download = (ProcessDownLoad)typeof(xfmUpdateOnline).GetField("processDownLoad", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form);
+            var thread = (System.Threading.Thread)typeof(ProcessDownLoad).GetField("_thrDownload", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(download);
+            form.Close();
+            Assert.True(thread.Join(1000));
+            Assert.Equal("1.0.0.0", UpdateInfo.ReadVersion());
+        }
+    }
+}
