@@ -329,6 +329,7 @@ namespace Perfect.UpdateOnline.Process
 
         public void Close()
         {
+            isError = true;
             if (_streamLocal != null) _streamLocal.Close();
             if (_streamResponse != null) _streamResponse.Close();
             if (_thrDownload == null) return;
