@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Perfect.UpdateOnl;
 using Perfect.UpdateOnline.Process;
@@ -105,8 +107,8 @@ namespace UpdateOnl.Tests
             Assert.Equal("1.0.0.0", UpdateInfo.ReadVersion());
         }
 
-        [Fact]
-        public void Finish_AfterTheInstall_ClosesTheWindow()
+        /// <summary>Opens the wizard as Program does, waits for the update to be found and presses Next.</summary>
+        private xfmUpdateOnline StartDownloadInTheWizard()
         {
             server.ServeUpdateXml("1.0.0.0");
             server.ServeZip();
@@ -115,6 +117,13 @@ namespace UpdateOnl.Tests
             Button next = Button(form, "&Đồng ý >");
             UpdateServerFixture.WaitFor(() => next.Enabled);
             next.PerformClick();
+            return form;
+        }
+
+        [Fact]
+        public void Finish_AfterTheInstall_ClosesTheWindow()
+        {
+            var form = StartDownloadInTheWizard();
             Assert.True(Find(form, "completePage").Visible);
             UpdateServerFixture.WaitFor(() => Find(form, "lbFinalStatus").Text != "");
             Button(form, "&Hoàn Tất").PerformClick();
@@ -124,15 +133,10 @@ namespace UpdateOnl.Tests
         [Fact]
         public void Close_DuringTheDownload_StopsItsThread()
         {
-            server.ServeUpdateXml("1.0.0.0");
-            server.ServeZip();
-            var form = new xfmUpdateOnline();
-            form.Show();
-            Button next = Button(form, "&Đồng ý >");
-            UpdateServerFixture.WaitFor(() => next.Enabled);
-            next.PerformClick();
-            var download = (ProcessDownLoad)typeof(xfmUpdateOnline).GetField("processDownLoad", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form);
-            var thread = (System.Threading.Thread)typeof(ProcessDownLoad).GetField("_thrDownload", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(download);
+            var form = StartDownloadInTheWizard();
+            var download = (ProcessDownLoad)typeof(xfmUpdateOnline).GetField("processDownLoad", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+            var thread = (Thread)typeof(ProcessDownLoad).GetField("_thrDownload", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(download);
+            UpdateServerFixture.WaitFor(() => File.Exists(Path.Combine(server.UpdateFolder, "Update_1.0.1.0.zip")));
             form.Close();
             Assert.True(thread.Join(1000));
             Assert.Equal("1.0.0.0", UpdateInfo.ReadVersion());
