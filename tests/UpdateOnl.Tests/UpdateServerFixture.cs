@@ -66,6 +66,7 @@ namespace UpdateOnl.Tests
         /// <summary>Lays the shipped Update files beside the program, as a fresh install has them.</summary>
         public void Install()
         {
+            if (Directory.Exists(UpdateFolder)) Directory.Delete(UpdateFolder, true);
             Directory.CreateDirectory(UpdateFolder);
             foreach (string file in Directory.GetFiles(Path.Combine(testFolder, "Update")))
                 File.Copy(file, Path.Combine(UpdateFolder, Path.GetFileName(file)), true);

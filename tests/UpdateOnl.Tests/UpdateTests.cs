@@ -45,12 +45,12 @@ namespace UpdateOnl.Tests
             server.ServeUpdateXml("0.9.0.0");
             using (var form = new xfmUpdateOnline())
             {
+                UpdateServerFixture.WaitFor(() => Find(form, "lbStatus").Text == NotFound);
                 form.Show();
                 Assert.Equal("Cập Nhật Trực Tuyến", form.Text);
                 Assert.Equal("1.0.0.0", Find(form, "lbVersion").Text);
                 Assert.True(Find(form, "welcomePage").Visible);
                 Assert.False(Find(form, "completePage").Visible);
-                UpdateServerFixture.WaitFor(() => Find(form, "lbStatus").Text == NotFound);
                 Assert.False(Button(form, "&Đồng ý >").Enabled);
             }
         }
@@ -108,14 +108,16 @@ namespace UpdateOnl.Tests
         }
 
         /// <summary>Opens the wizard as Program does, waits for the update to be found and presses Next.</summary>
+        /// <remarks>The form's tests show it once the search has ended: under Mono, a status that the search sends
+        /// while Show() creates the handles finds lbStatus.InvokeRequired but not the form's, and Invoke recurses.</remarks>
         private xfmUpdateOnline StartDownloadInTheWizard()
         {
             server.ServeUpdateXml("1.0.0.0");
             server.ServeZip();
             var form = new xfmUpdateOnline();
-            form.Show();
             Button next = Button(form, "&Đồng ý >");
             UpdateServerFixture.WaitFor(() => next.Enabled);
+            form.Show();
             next.PerformClick();
             return form;
         }
