@@ -81,7 +81,7 @@ namespace Perfect.UpdateOnline.Process
             FileStream fsIn = new FileStream(fileIn,
                 FileMode.Open, FileAccess.Read);
             FileStream fsOut = new FileStream(fileOut,
-                FileMode.OpenOrCreate, FileAccess.Write);
+                FileMode.Create, FileAccess.Write);
 
             // Then we are going to derive a Key and an IV from the
             // Password and create an algorithm 
@@ -167,7 +167,7 @@ namespace Perfect.UpdateOnline.Process
             FileStream fsIn = new FileStream(fileIn,
                 FileMode.Open, FileAccess.Read);
             FileStream fsOut = new FileStream(fileOut,
-                FileMode.OpenOrCreate, FileAccess.Write);
+                FileMode.Create, FileAccess.Write);
 
             // Then we are going to derive a Key and an IV from the
             // Password and create an algorithm 
@@ -192,19 +192,26 @@ namespace Perfect.UpdateOnline.Process
             byte[] buffer = new byte[bufferLen];
             int bytesRead;
 
-            do
+            try
             {
-                // read a chunk of data from the input file  
-                bytesRead = fsIn.Read(buffer, 0, bufferLen);
-                // decrypt it 
-                cs.Write(buffer, 0, bytesRead);
+                do
+                {
+                    // read a chunk of data from the input file  
+                    bytesRead = fsIn.Read(buffer, 0, bufferLen);
+                    // decrypt it 
+                    cs.Write(buffer, 0, bytesRead);
 
-            } while (bytesRead != 0);
+                } while (bytesRead != 0);
 
-            // close everything 
+                // close everything 
 
-            cs.Close(); // this will also close the unrelying fsOut stream 
-            fsIn.Close();
+                cs.Close(); // this will also close the unrelying fsOut stream 
+            }
+            finally
+            {
+                fsOut.Close();
+                fsIn.Close();
+            }
 
         }
     }

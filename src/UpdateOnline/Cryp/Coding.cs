@@ -18,15 +18,22 @@ namespace Perfect.UpdateOnline.Cryp
                 FileStream fs = File.Create(filePath + "\\" + fileName + ".txt"); //tao file nghiem
                 BinaryWriter bw = new BinaryWriter(fs);
 
+                try
+                {
+                    for (int i = 0; i < inObject.Length; i++)
+                    {
+                        bw.Write(MyEncryption.Encrypt(inObject[i].ToString(), key, true));
+                    }
+                }
+                finally
+                {
+                    bw.Close();
+                    fs.Close();
+                }
+
                 if (File.Exists(filePath + "\\" + fileName + "." + ext))
                     File.Delete(filePath + "\\" + fileName + "." + ext);
 
-                for (int i = 0; i < inObject.Length; i++)
-                {
-                    bw.Write(MyEncryption.Encrypt(inObject[i].ToString(), key, true));
-                }
-                bw.Close();
-                fs.Close();
                 CryptoProgressCallBack ProgressCallBackEncrypt = new CryptoProgressCallBack(Coding.ProgressCallBackEncrypt);
                 CryptoHelper.EncryptFile(filePath + "\\" + fileName + ".txt", filePath + "\\" + fileName + "." + ext, key, ProgressCallBackEncrypt);  //coding                
                 File.Delete(filePath + "\\" + fileName + ".txt"); //xoa file nghiem
@@ -52,12 +59,13 @@ namespace Perfect.UpdateOnline.Cryp
                 return null;
             else
             {
+                FileStream fs = null;
                 try
                 {
                     CryptoProgressCallBack ProgressCallBackEncrypt = new CryptoProgressCallBack(Coding.ProgressCallBackEncrypt);
                     CryptoHelper.DecryptFile(filePath + "\\" + fileName + "." + ext, filePath + "\\" + fileName + ".txt", key, ProgressCallBackEncrypt);  //decoding
 
-                    FileStream fs = File.OpenRead(filePath + "\\" + fileName + ".txt");
+                    fs = File.OpenRead(filePath + "\\" + fileName + ".txt");
                     BinaryReader br = new BinaryReader(fs);
 
                     for (int i = 0; i < objectLenght; i++)
@@ -70,6 +78,8 @@ namespace Perfect.UpdateOnline.Cryp
                 }
                 catch (Exception)
                 {
+                    if (fs != null) fs.Close();
+                    File.Delete(filePath + "\\" + fileName + ".txt");
                     info.Delete();
                     return null;
                 }
