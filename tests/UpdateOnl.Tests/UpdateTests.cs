@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Perfect.UpdateOnl;
@@ -53,6 +56,12 @@ namespace UpdateOnl.Tests
                 Assert.False(Find(form, "completePage").Visible);
                 Assert.False(Button(form, "&Đồng ý >").Enabled);
             }
+            File.Delete(Path.Combine(server.UpdateFolder, "UpdateFile.xml"));
+            using (var form = new xfmUpdateOnline())
+            {
+                UpdateServerFixture.WaitFor(() => Find(form, "lbStatus").Text == NotFound);
+                Assert.Equal("", Find(form, "lbVersion").Text);
+            }
         }
 
         [Fact]
@@ -71,6 +80,11 @@ namespace UpdateOnl.Tests
             Assert.Equal("1", ((UpdateFile)found).Id);
             Assert.Equal("Update_1.0.1.0", ((UpdateFile)found).ZipName);
             lock (statuses) Assert.Equal("Bản cập nhật cho phiên bản này là 1.0.1.0", statuses.Last());
+            File.Delete(Path.Combine(server.Folder, "update.xml"));
+            var failing = new ProcessInitUpdate();
+            failing.StatusString += s => { lock (statuses) statuses.Add(s); };
+            failing.Start();
+            UpdateServerFixture.WaitFor(() => { lock (statuses) return statuses.Last() == "Không thể kết nối tới update.example"; });
         }
 
         [Fact]
@@ -95,21 +109,50 @@ namespace UpdateOnl.Tests
             Assert.False(File.Exists(Path.Combine(server.UpdateFolder, "Update_1.0.1.0.zip")));
         }
 
-        [Fact]
-        public void Download_OfAZipThatIsNotServed_EndsWithError()
+        private static void DownloadUntilItEndsWithError()
         {
-            File.Delete(Path.Combine(server.Folder, "files", "Update_1.0.1.0.zip"));
             var states = new List<DownloaderState>();
             var download = new ProcessDownLoad();
             download.DownLoadStatus += s => { lock (states) states.Add(s); };
             download.Start(Entry());
             UpdateServerFixture.WaitFor(() => { lock (states) return states.Contains(DownloaderState.EndedWithError); });
+        }
+
+        [Fact]
+        public void Download_ThatFails_EndsWithErrorAndRecordsNothing()
+        {
+            File.Delete(Path.Combine(server.Folder, "files", "Update_1.0.1.0.zip"));
+            DownloadUntilItEndsWithError();
+            Assert.Equal("1.0.0.0", UpdateInfo.ReadVersion());
+
+            Directory.Delete(server.UpdateFolder, true);
+            DownloadUntilItEndsWithError();
+            Assert.Equal("", UpdateInfo.ReadVersion());
+
+            // a server that announces twice the zip, sends it and then drops the connection
+            server.Install();
+            server.ServeZip();
+            byte[] zip = File.ReadAllBytes(Path.Combine(server.Folder, "files", "Update_1.0.1.0.zip"));
+            var dropping = new TcpListener(IPAddress.Loopback, 0);
+            dropping.Start();
+            new Thread(() =>
+            {
+                Socket client = dropping.AcceptSocket();
+                client.Receive(new byte[4096]);
+                client.Send(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + 2 * zip.Length + "\r\n\r\n"));
+                client.Send(zip);
+                Thread.Sleep(500);
+                client.LingerState = new LingerOption(true, 0);
+                client.Close();
+            }).Start();
+            IWebProxy proxy = WebRequest.DefaultWebProxy;
+            WebRequest.DefaultWebProxy = new WebProxy("http://" + dropping.LocalEndpoint);
+            try { DownloadUntilItEndsWithError(); }
+            finally { WebRequest.DefaultWebProxy = proxy; dropping.Stop(); }
             Assert.Equal("1.0.0.0", UpdateInfo.ReadVersion());
         }
 
         /// <summary>Opens the wizard as Program does, waits for the update to be found and presses Next.</summary>
-        /// <remarks>The form's tests show it once the search has ended: under Mono, a status that the search sends
-        /// while Show() creates the handles finds lbStatus.InvokeRequired but not the form's, and Invoke recurses.</remarks>
         private xfmUpdateOnline StartDownloadInTheWizard()
         {
             server.ServeUpdateXml("1.0.0.0");

@@ -84,6 +84,7 @@ namespace Perfect.UpdateOnline.Process
             string pathHttp = _updateFile.UpdateLink + "/" + _updateFile.ZipName + ".zip";
             string pathLocal = Application.StartupPath + "\\Update\\" + _updateFile.ZipName + ".zip";
 
+            CreateFolder(Application.StartupPath + "\\Update");
             _streamLocal = new FileStream(pathLocal, FileMode.Create, FileAccess.Write, FileShare.None);
 
 
@@ -144,6 +145,8 @@ namespace Perfect.UpdateOnline.Process
             }
             catch (Exception ex)
             {
+                if (!isError) InvokeDownLoadStatus(DownloaderState.EndedWithError);
+                isError = true;
                 if (_streamLocal != null) _streamLocal.Close();
                 if (_streamResponse != null) _streamResponse.Close();
                 if (_thrDownload.IsAlive) _thrDownload.Abort();

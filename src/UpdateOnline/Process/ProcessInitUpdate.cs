@@ -99,8 +99,8 @@ namespace Perfect.UpdateOnline.Process
                         
 
                     }
-                    nodesDeal.Current.MoveToFirstAttribute();
-                    updateFile.Id = nodesDeal.Current.Value;
+                    var attribute = nodesDeal.Current.Clone();
+                    updateFile.Id = attribute.MoveToFirstAttribute() ? attribute.Value : null;
                     
                     UpdateFiles.Add(updateFile);
 
@@ -149,7 +149,15 @@ namespace Perfect.UpdateOnline.Process
                 }
                 else
                 {
-                    ReadFileXMLOnWeb();
+                    try
+                    {
+                        ReadFileXMLOnWeb();
+                    }
+                    catch (WebException)
+                    {
+                        InvokeStatusString("Không thể kết nối tới update.example");
+                        return;
+                    }
 
                     UpdateFile uf = CheckVersion();
                     if (CheckVersion() == null)

@@ -16,7 +16,7 @@ namespace Perfect.UpdateOnline.Process
                 dsData.UpdateFile.ReadXml(System.Windows.Forms.Application.StartupPath + "\\Update\\UpdateFile.xml");
                 i = dsData.UpdateFile.Rows.Count;
             }            
-            return dsData.UpdateFile.Rows[i - 1]["NewVersion"].ToString();
+            return i == 0 ? string.Empty : dsData.UpdateFile.Rows[i - 1]["NewVersion"].ToString();
         }
 
         public static string ReadOutFile()
@@ -28,7 +28,7 @@ namespace Perfect.UpdateOnline.Process
                 dsData.UpdateConfig.ReadXml(System.Windows.Forms.Application.StartupPath + "\\Update\\UpdateConfig.xml");
                 i = dsData.UpdateConfig.Rows.Count;
             }
-            return dsData.UpdateConfig.Rows[i - 1]["OutFile"].ToString();
+            return i == 0 ? string.Empty : dsData.UpdateConfig.Rows[i - 1]["OutFile"].ToString();
         }
         public static string ReadUpdateType()
         {
@@ -39,7 +39,7 @@ namespace Perfect.UpdateOnline.Process
                 dsData.UpdateConfig.ReadXml(System.Windows.Forms.Application.StartupPath + "\\Update\\UpdateConfig.xml");
                 i = dsData.UpdateConfig.Rows.Count;
             }
-            return dsData.UpdateConfig.Rows[i-1]["UpdateType"].ToString();
+            return i == 0 ? string.Empty : dsData.UpdateConfig.Rows[i-1]["UpdateType"].ToString();
         }
 
         public static void WriteRecordUpdate(UpdateFile updateFile)
