@@ -42,6 +42,7 @@ namespace Perfect.UpdateOnl
             processInitUpdate.StatusString += new Perfect.UpdateOnline.Process.ProcessInitUpdate.StatusStringEventHander(processInitUpdate_StatusString);
             processInitUpdate.StatusButton += new Perfect.UpdateOnline.Process.ProcessInitUpdate.StatusButtonEventHander(processInitUpdate_StatusButton);
             processInitUpdate.SendObject += new Perfect.UpdateOnline.Process.ProcessInitUpdate.SendObjectEventHander(processInitUpdate_SendObject);
+            CreateHandle();
             processInitUpdate.Start();
         }
 
@@ -299,11 +300,11 @@ namespace Perfect.UpdateOnl
                 System.IO.File.Delete(Application.StartupPath + "\\" + _updateFile.ZipName + ".zip");
             }
  
-                processDownLoad.Start(_updateFile);
                 processDownLoad.SendTotalSize += new Perfect.UpdateOnline.Process.ProcessDownLoad.SendTotalSizeEventHander(processDownLoad_SendTotalSize);
                 processDownLoad.UpdateProcCallback += new ProcessDownLoad.UpdateProcCallbackEventHander(processDownLoad_UpdateProcCallback);
                 processDownLoad.DownLoadStatus += new ProcessDownLoad.DownLoadStatusEventHander(processDownLoad_DownLoadStatus);
                 processDownLoad.ExtractFile += new ProcessDownLoad.ExtractFileEventHander(processDownLoad_ExtractFile);
+                processDownLoad.Start(_updateFile);
         }
 
         void processDownLoad_ExtractFile(string times)
