@@ -129,7 +129,7 @@ namespace UpdateOnl.Tests
             DownloadUntilItEndsWithError();
             Assert.Equal("", UpdateInfo.ReadVersion());
 
-            // a server that announces twice the zip, sends it and then drops the connection
+            // a server that announces twice the zip, sends it and then resets the connection, then closes the next one
             server.Install();
             server.ServeZip();
             byte[] zip = File.ReadAllBytes(Path.Combine(server.Folder, "files", "Update_1.0.1.0.zip"));
@@ -137,19 +137,27 @@ namespace UpdateOnl.Tests
             dropping.Start();
             new Thread(() =>
             {
-                Socket client = dropping.AcceptSocket();
-                client.Receive(new byte[4096]);
-                client.Send(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + 2 * zip.Length + "\r\n\r\n"));
-                client.Send(zip);
-                Thread.Sleep(500);
-                client.LingerState = new LingerOption(true, 0);
-                client.Close();
+                foreach (bool reset in new[] { true, false })
+                {
+                    Socket client = dropping.AcceptSocket();
+                    client.Receive(new byte[4096]);
+                    client.Send(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + 2 * zip.Length + "\r\n\r\n"));
+                    client.Send(zip);
+                    Thread.Sleep(500);
+                    client.LingerState = new LingerOption(reset, 0);
+                    client.Close();
+                }
             }).Start();
             IWebProxy proxy = WebRequest.DefaultWebProxy;
             WebRequest.DefaultWebProxy = new WebProxy("http://" + dropping.LocalEndpoint);
-            try { DownloadUntilItEndsWithError(); }
+            try
+            {
+                DownloadUntilItEndsWithError();
+                Assert.Equal("1.0.0.0", UpdateInfo.ReadVersion());
+                DownloadUntilItEndsWithError();
+                Assert.Equal("1.0.0.0", UpdateInfo.ReadVersion());
+            }
             finally { WebRequest.DefaultWebProxy = proxy; dropping.Stop(); }
-            Assert.Equal("1.0.0.0", UpdateInfo.ReadVersion());
         }
 
         /// <summary>Opens the wizard as Program does, waits for the update to be found and presses Next.</summary>

@@ -133,11 +133,16 @@ namespace Perfect.UpdateOnline.Process
 
 
 
-                // if stream ended download success, bytesRead = 0
-                if (bytesRead == 0)
+                // if stream ended with all of its length download success, bytesRead = 0
+                if (bytesRead == 0 && (totalLength < 0 || _streamLocal.Length == totalLength))
                 {
                     InvokeDownLoadStatus(DownloaderState.Ended);
 
+                }
+                else
+                {
+                    InvokeDownLoadStatus(DownloaderState.EndedWithError);
+                    isError = true;
                 }
 
 
