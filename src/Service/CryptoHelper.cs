@@ -48,8 +48,7 @@ namespace Perfect.UpdateOnline.Process
 
             cs.Write(clearData, 0, clearData.Length);
             cs.Close();
-            byte[] encryptedData = ms.ToArray();
-            return encryptedData;
+            return ms.ToArray();
 
         }
 
@@ -136,8 +135,7 @@ namespace Perfect.UpdateOnline.Process
 
             cs.Write(cipherData, 0, cipherData.Length);
             cs.Close();
-            byte[] decryptedData = ms.ToArray();
-            return decryptedData;
+            return ms.ToArray();
         }
 
         public static string Decrypt(string cipherText, string Password)

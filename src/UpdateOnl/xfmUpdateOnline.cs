@@ -361,8 +361,7 @@ namespace Perfect.UpdateOnl
 
         void processDownLoad_UpdateProcCallback(long bytesRead, long totalBytes)
         {
-            int result = Convert.ToInt32(bytesRead * 100 / totalBytes);
-            percentProgress = result - progressBar.Position;
+            percentProgress = Convert.ToInt32(bytesRead * 100 / totalBytes) - progressBar.Position;
             if (progressBar.InvokeRequired)
             {
                 Perfect.UpdateOnline.Process.ProcessDownLoad.UpdateProcCallbackEventHander e = processDownLoad_UpdateProcCallback;

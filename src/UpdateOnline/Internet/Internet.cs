@@ -11,8 +11,7 @@ namespace Perfect.UpdateOnline.Internet
         public static bool IsConnectedToInternet()
         {
             ConnectionState desc = 0;
-            bool returnValue = InternetGetConnectedState(ref desc, 0);
-            return returnValue;
+            return InternetGetConnectedState(ref desc, 0);
         }
     }
 }

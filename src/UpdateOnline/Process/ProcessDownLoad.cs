@@ -317,7 +317,7 @@ namespace Perfect.UpdateOnline.Process
                         do
                         {
                             // Read from response and write to file
-                            bytesInStream = stream.Read(buffer, 0, (int)BufferSize);
+                            bytesInStream = stream.Read(buffer, 0, BufferSize);
                             writer.Write(buffer, 0, bytesInStream);
 
 
