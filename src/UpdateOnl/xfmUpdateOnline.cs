@@ -307,15 +307,15 @@ namespace Perfect.UpdateOnl
                 processDownLoad.Start(_updateFile);
         }
 
-        void processDownLoad_ExtractFile(string times)
+        void processDownLoad_ExtractFile(string status)
         {
             if(progressBar.InvokeRequired)
             {
                 Perfect.UpdateOnline.Process.ProcessDownLoad.ExtractFileEventHander handler = processDownLoad_ExtractFile;
-                this.Invoke(handler, new object[] { times });
+                this.Invoke(handler, new object[] { status });
             }else
             {
-                lbExtractStatus.Text = times;
+                lbExtractStatus.Text = status;
             }
         }
 

@@ -30,7 +30,7 @@ namespace Perfect.UpdateOnline.Process
 
         #region Delegate
 
-        public delegate void ExtractFileEventHander(string times);
+        public delegate void ExtractFileEventHander(string status);
         public event ExtractFileEventHander ExtractFile;
 
         public delegate void DownLoadStatusEventHander(DownloaderState state);
@@ -42,10 +42,10 @@ namespace Perfect.UpdateOnline.Process
         public delegate void UpdateProcCallbackEventHander(long bytesRead, long totalBytes);
         public event UpdateProcCallbackEventHander UpdateProcCallback;
 
-        private void InvokeExtractFile(string times)
+        private void InvokeExtractFile(string status)
         {
             if (ExtractFile == null) return;
-            ExtractFile(times);
+            ExtractFile(status);
         }
 
         private void InvokeDownLoadStatus(DownloaderState state)

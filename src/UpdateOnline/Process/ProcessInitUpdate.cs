@@ -51,7 +51,7 @@ namespace Perfect.UpdateOnline.Process
 
         public void ReadFileXMLOnWeb()
         {
-            string x = "Update/Application[@ID='" + UpdateInfo.ReadUpdateType() + "']/NewUpdate";
+            string xpath = "Update/Application[@ID='" + UpdateInfo.ReadUpdateType() + "']/NewUpdate";
 
            
             var httpReq = WebRequest.Create("http://update.example/update.xml") as HttpWebRequest;
@@ -65,17 +65,17 @@ namespace Perfect.UpdateOnline.Process
 
                 var xpathNavigator = xpathDoc.CreateNavigator();
                 System.Threading.Thread.Sleep(2000);
-                Console.WriteLine(x);
+                Console.WriteLine(xpath);
                 InvokeStatusString(".... Đang kiểm tra phiên bản.");
-                var nodesDeal = xpathNavigator.Select(x);
+                var newUpdateNodes = xpathNavigator.Select(xpath);
                 System.Threading.Thread.Sleep(1000);
 
-                UpdateFiles = new List<UpdateFile>(nodesDeal.Count);
+                UpdateFiles = new List<UpdateFile>(newUpdateNodes.Count);
 
-                while (nodesDeal.MoveNext())
+                while (newUpdateNodes.MoveNext())
                 {
                     var updateFile = new UpdateFile();
-                    foreach (System.Xml.XPath.XPathNavigator node in nodesDeal.Current.SelectChildren(System.Xml.XPath.XPathNodeType.Element))
+                    foreach (System.Xml.XPath.XPathNavigator node in newUpdateNodes.Current.SelectChildren(System.Xml.XPath.XPathNodeType.Element))
                     {
 
                         switch (node.Name)
@@ -99,7 +99,7 @@ namespace Perfect.UpdateOnline.Process
                         
 
                     }
-                    var attribute = nodesDeal.Current.Clone();
+                    var attribute = newUpdateNodes.Current.Clone();
                     updateFile.Id = attribute.MoveToFirstAttribute() ? attribute.Value : null;
                     
                     UpdateFiles.Add(updateFile);

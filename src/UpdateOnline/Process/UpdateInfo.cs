@@ -44,16 +44,16 @@ namespace Perfect.UpdateOnline.Process
 
         public static void WriteRecordUpdate(UpdateFile updateFile)
         {
-            dsUpdateOnline dsSale = new dsUpdateOnline();
+            dsUpdateOnline dsData = new dsUpdateOnline();
             string urlFileXML = System.Windows.Forms.Application.StartupPath + "\\Update\\UpdateFile.xml";
 
             if (File.Exists(urlFileXML))
             {
-                dsSale.UpdateFile.ReadXml(urlFileXML);
+                dsData.UpdateFile.ReadXml(urlFileXML);
             }
 
-            dsSale.UpdateFile.AddUpdateFileRow(updateFile.Id, updateFile.NewVersion, updateFile.ZipName, DateTime.Now.ToString());
-            dsSale.WriteXml(urlFileXML, XmlWriteMode.IgnoreSchema);
+            dsData.UpdateFile.AddUpdateFileRow(updateFile.Id, updateFile.NewVersion, updateFile.ZipName, DateTime.Now.ToString());
+            dsData.WriteXml(urlFileXML, XmlWriteMode.IgnoreSchema);
         }
     }
 }
